@@ -49,7 +49,7 @@ namespace Subassembly
                 }
                 else
                 {
-                    return;
+                    // Without a template the existing library is kept and bound.
                 }
             }
             if (recompile)
@@ -77,19 +77,15 @@ namespace Subassembly
         }
         static void InitializeMethods(string dllFile)
         {
-            try 
-            {
-                Assembly DLL = Assembly.LoadFrom(dllFile);
-                // Passing true makes GetType throw when the class is absent instead of returning
-                // null.
-                Type proxyClass = DLL.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Multicarril_derecho", true);
-                _DrawMethod = proxyClass.GetMethod("Draw");
-                _GetLogicalNamesMethod = proxyClass.GetMethod("GetLogicalNames");
-                _GetInputParametersMethod = proxyClass.GetMethod("GetInputParameters");
-                _GetOutputParametersMethod = proxyClass.GetMethod("GetOutputParameters");
-                _subassemblyProxy = Activator.CreateInstance(proxyClass);
-            }
-            catch (Exception) { }
+            Assembly DLL = Assembly.LoadFrom(dllFile);
+            // Passing true makes GetType throw when the class is absent instead of returning
+            // null.
+            Type proxyClass = DLL.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Multicarril_derecho", true);
+            _DrawMethod = proxyClass.GetMethod("Draw");
+            _GetLogicalNamesMethod = proxyClass.GetMethod("GetLogicalNames");
+            _GetInputParametersMethod = proxyClass.GetMethod("GetInputParameters");
+            _GetOutputParametersMethod = proxyClass.GetMethod("GetOutputParameters");
+            _subassemblyProxy = Activator.CreateInstance(proxyClass);
         }
         static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
@@ -104,7 +100,10 @@ namespace Subassembly
                 {
                     // This runs inside the static constructor, so callers see it wrapped in a
                     // TypeInitializationException.
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    string errors = "";
+                    foreach (CompilerError error in results.Errors)
+                        errors += Environment.NewLine + error.ToString();
+                    throw new ApplicationException("Failed to compile assembly from source!" + errors);
                 }
             }
         }

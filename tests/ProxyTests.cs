@@ -73,6 +73,9 @@ public class ProxyTests : IDisposable
 
         File.SetLastWriteTime(template, proxyTime.AddMinutes(1));
         Assert.Equal((0, "Changed Draw" + Line), Run("Draw"));
+
+        File.Delete(template);
+        Assert.Equal((0, "Changed Draw" + Line), Run("Draw"));
     }
 
     [Fact]
