@@ -60,12 +60,9 @@ namespace Subassembly
                 string assemblySourceCodes = PreassemblySourceCodes.Replace("%SubassemblyClassName_Proxy%", "Multicarril_derecho");
                 assemblySourceCodes = assemblySourceCodes.Replace("%XamlFileName_Proxy%", "8a1b044e8fe343549b223a1f6bc7b0dc");
                 assemblySourceCodes = assemblySourceCodes.Replace("%Version_Proxy%", "13.5.131.0");
-                string assembly1 = "System.Windows.Forms.dll";
-                string assembly2 = "Microsoft.CSharp.dll";
-                string assembly3 = "System.dll";
                 string[] assemblyReferencedList = new string[3]
                 {
-                    assembly1,assembly2,assembly3
+                    "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll"
                 };
                 // The old library is deleted before compiling, so a failed compile leaves no stale
                 // file, and the next type initialization tries to rebuild again.
