@@ -86,7 +86,7 @@ namespace Subassembly
         }
         static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
-            // The third argument asks for the assembly to be kept in memory; the output path still
+            // The third argument asks for debug information; the output path still
             // writes the file that later runs compare by time.
             CompilerParameters parameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             parameters.GenerateExecutable = false;
