@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.CodeDom;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 
